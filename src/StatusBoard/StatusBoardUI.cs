@@ -585,9 +585,10 @@ namespace StatusBoard
         listBoxLogger.BeginUpdate();
 
         // add the lines
+        string sTimePrefix = DateTime.Now.ToString("HH:mm:ss.ff") + "::";
         foreach(string sLine in arrayLines)
         {
-          listBoxLogger.Items.Add(DateTime.Now.ToString("HH:mm:ss.ff") + "::" + sLine);
+          listBoxLogger.Items.Add(sTimePrefix + sLine);
         }
 
         // Scrolls to keep the newest line in view.
@@ -597,11 +598,11 @@ namespace StatusBoard
         int iPixelWidth;
         // The listbox has no automatic horizontal extent, so it is widened from the fixed-width
         // font's character width. For example, 100 characters at 7 pixels each make an extent of
-        // 700 pixels. The extent only grows and is not reduced by ClearLog. The timestamp prefix
-        // is not counted in the length.
+        // 700 pixels. The extent only grows and is not reduced by ClearLog. The length is that of
+        // the line as added, with its timestamp prefix.
         foreach(string sLine in arrayLines)
         {
-          iPixelWidth = (int)(m_fCharWidth * sLine.Length);
+          iPixelWidth = (int)(m_fCharWidth * (sTimePrefix + sLine).Length);
           if(iPixelWidth > listBoxLogger.HorizontalExtent)
           {
             listBoxLogger.HorizontalExtent = iPixelWidth;

@@ -308,7 +308,7 @@ namespace StatusBoard
         #region Editing
         public void EnableChat( bool bEnable )
         {
-            if( splitContainer.InvokeRequired )
+            if( InvokeRequired )
             {
                 Invoke( new boolParameterDelegate( EnableChat ), bEnable );
                 return;
@@ -331,6 +331,14 @@ namespace StatusBoard
 
         public void EnableEdit( bool bAllow )
         {
+            // Called from the connecting and client threads; a panel touched there would get its
+            // handle on the wrong thread.
+            if( InvokeRequired )
+            {
+                Invoke( new boolParameterDelegate( EnableEdit ), bAllow );
+                return;
+            }
+
             m_bAllowEdit = bAllow;
             // EnableEdit uses whichever panel EnableChat last chose, so EnableChat must run first
             // for the right panel to be enabled.
@@ -488,7 +496,7 @@ namespace StatusBoard
         {
             // When marshalled, this runs under the caller's lock on another thread.
             // UpdateStatusFieldPanel already runs on the UI thread, so it calls this directly.
-            if( m_panelForStatusFields.InvokeRequired )
+            if( InvokeRequired )
             {
                 Invoke( new StatusFieldParameterDelegate( AddStatusFieldControlUnlocked ), zField );
                 return;
@@ -653,7 +661,7 @@ namespace StatusBoard
 
         public void UpdateStatusFieldPanel( StatusFieldSet zSet )
         {
-            if( m_panelForStatusFields.InvokeRequired )
+            if( InvokeRequired )
             {
                 Invoke( new StatusFieldSetParameterDelegate( UpdateStatusFieldPanel ), zSet );
                 return;
@@ -715,7 +723,7 @@ namespace StatusBoard
                 return;
             }
 
-            if( richTextChatLog.InvokeRequired )
+            if( InvokeRequired )
             {
                 Invoke( new ColorstringstringboolParameterDelegate( AddChatText ), colorNameString, sName, sMessage, bMakeServerRequest );
                 return;

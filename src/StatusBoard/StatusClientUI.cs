@@ -220,8 +220,8 @@ namespace StatusBoard
 				if (2 == array2.Length && array2[0] == 1)
 				{
 					this.m_zStatusClientControl.UpdateState(ConnectionState.Connected);
-					this.m_zStatusClientControl.EnableEdit(array2[1] == 1);
 					this.m_zStatusClientControl.EnableChat(this.m_bChatEnabled);
+					this.m_zStatusClientControl.EnableEdit(array2[1] == 1);
 					this.StartClientThread();
 					return;
 				}

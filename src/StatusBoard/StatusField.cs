@@ -76,11 +76,11 @@ namespace StatusBoard
 			switch (Type)
 			{
 				case FieldType.CheckBox:
-					// Options[0] is the checked text, so a reset checkbox shows checked; with no
+					// Options[1] is the unchecked text, so a reset checkbox shows unchecked; with no
 					// options it falls back to the literal false string.
-					if (null != Options && 0 < Options.Length)
+					if (null != Options && 1 < Options.Length)
 					{
-						Value = Options[0];
+						Value = Options[1];
 					}
 					else
 					{

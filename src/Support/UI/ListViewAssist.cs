@@ -3,8 +3,6 @@ using System.Collections;
 using System.Drawing;
 using System.Windows.Forms;
 
-using Support.Events;
-
 namespace Support.UI{			
 	/// <summary>
 	/// This class provides support functions that facilitate using list views.

@@ -1,0 +1,10 @@
+namespace StatusBoard
+{
+	public enum ConnectionState
+	{
+		Disconnected,
+		Transitioning,
+		Connected,
+		DisconnectedByRequest
+	}
+}

@@ -1,0 +1,9 @@
+namespace StatusBoard
+{
+	public enum EncryptionType
+	{
+		None,
+		RSA,
+		Rijndael
+	}
+}

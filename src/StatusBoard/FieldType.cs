@@ -1,0 +1,10 @@
+namespace StatusBoard
+{
+	public enum FieldType
+	{
+		CheckBox,
+		PullDownList,
+		ComboBox,
+		TextBox
+	}
+}
