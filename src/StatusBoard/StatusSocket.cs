@@ -67,6 +67,8 @@ namespace StatusBoard
 		protected Socket m_zSocket;
 
 		private byte[] m_arrayHeaderData = new byte[MTUSIZE];
+		//headers are sent from other threads than the one reading, so they get a buffer of their own
+		private byte[] m_arrayTransmitHeaderData = new byte[HEADER_SIZE];
 
 		protected bool m_bClosedSocket = true;
 		
@@ -247,7 +249,7 @@ namespace StatusBoard
 		public void TransmitHeader(byte byCmd)
 		{
 			SetHeader(byCmd);
-			WriteBytes(m_arrayHeaderData, 0, StatusSocket.HEADER_SIZE);
+			WriteBytes(m_arrayTransmitHeaderData, 0, StatusSocket.HEADER_SIZE);
 		}
 		
 		private void WriteBytes(byte[] arrayBuffer, int nOffset, int nCount)
@@ -328,9 +330,9 @@ namespace StatusBoard
 				return(false);
 			}
 
-			m_arrayHeaderData[HEADER_INDEX_CMD] = byCmd;
-			WriteInt(m_arrayHeaderData, HEADER_INDEX_DATA_LENGTH, nLength);
-			WriteBytes(m_arrayHeaderData, 0, StatusSocket.HEADER_SIZE);
+			m_arrayTransmitHeaderData[HEADER_INDEX_CMD] = byCmd;
+			WriteInt(m_arrayTransmitHeaderData, HEADER_INDEX_DATA_LENGTH, nLength);
+			WriteBytes(m_arrayTransmitHeaderData, 0, StatusSocket.HEADER_SIZE);
 
 			int nMaxPacketSize = MTUSIZE < nLength ? MTUSIZE : nLength;
 			int nTotalWriteCount = 0;
@@ -379,8 +381,8 @@ namespace StatusBoard
 				return(false);
 			}
 
-			m_arrayHeaderData[HEADER_INDEX_CMD] = byCmd;
-			WriteInt(m_arrayHeaderData, HEADER_INDEX_DATA_LENGTH, nLength);
+			m_arrayTransmitHeaderData[HEADER_INDEX_CMD] = byCmd;
+			WriteInt(m_arrayTransmitHeaderData, HEADER_INDEX_DATA_LENGTH, nLength);
 
 			return true;
 		}

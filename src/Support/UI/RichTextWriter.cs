@@ -89,7 +89,12 @@ namespace Support.UI
 				// index 0 of the table is the default colour
 				m_zBody.Append("\\cf").Append(nIndex + 1);
 			}
-			m_zBody.Append(" ").Append(Escape(sText)).Append("}");
+			if(bBold || zColor.HasValue)
+			{
+				// ends the control word
+				m_zBody.Append(" ");
+			}
+			m_zBody.Append(Escape(sText)).Append("}");
 			if(bEndLine)
 			{
 				AddNewLine();
