@@ -469,7 +469,15 @@ namespace StatusBoard
       string sFilename = Path.Combine(Application.StartupPath, "StatusBoard.pdf");
       if(File.Exists(sFilename))
       {
-        System.Diagnostics.Process.Start(sFilename);
+        // Mono's shell opens no documents, so there the desktop's opener is asked.
+        if(Environment.OSVersion.Platform == PlatformID.Unix)
+        {
+          System.Diagnostics.Process.Start("xdg-open", "\"" + sFilename + "\"");
+        }
+        else
+        {
+          System.Diagnostics.Process.Start(sFilename);
+        }
       }
       else
       {

@@ -811,7 +811,15 @@ namespace StatusBoard
                 return;
             }
 
-            System.Diagnostics.Process.Start( zUri.AbsoluteUri );
+            // Mono's shell opens no addresses, so there the desktop's opener is asked.
+            if( Environment.OSVersion.Platform == PlatformID.Unix )
+            {
+                System.Diagnostics.Process.Start( "xdg-open", "\"" + zUri.AbsoluteUri + "\"" );
+            }
+            else
+            {
+                System.Diagnostics.Process.Start( zUri.AbsoluteUri );
+            }
         }
 
         private void clearChatToolStripMenuItem_Click( object sender, EventArgs e )

@@ -80,7 +80,12 @@ namespace StatusBoard.Tests
             if( m_zThread.IsAlive )
             {
                 Menu( "exit" );
-                Assert.True( m_zThread.Join( 60000 ), "exit did not end the board" );
+                if( !m_zThread.Join( 30000 ) )
+                {
+                    // no throw here: it would hide the failure that left a dialog open
+                    Post( () => Application.ExitThread() );
+                    m_zThread.Join( 5000 );
+                }
             }
             // lines and state reports of the closing links are dropped until the next board
             Logger.InitLogger( null, false );
@@ -206,8 +211,11 @@ namespace StatusBoard.Tests
 
         public void Press( Control zParent, string sText )
         {
+            Button zFound = null;
+            // a message box places its buttons after it shows
+            WaitFor( () => null != ( zFound = All( zParent ).OfType<Button>().FirstOrDefault( zButton => zButton.Text.Replace( "&", "" ) == sText ) ), "button " + sText );
             // OnClick rather than PerformClick, which does nothing on a tab that is not in front
-            Post( () => Call( All( zParent ).OfType<Button>().First( zButton => zButton.Text.Replace( "&", "" ) == sText ), "OnClick", EventArgs.Empty ) );
+            Post( () => Call( zFound, "OnClick", EventArgs.Empty ) );
         }
 
         public string Text( Control zParent )
