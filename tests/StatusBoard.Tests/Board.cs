@@ -83,7 +83,10 @@ namespace StatusBoard.Tests
                 if( !m_zThread.Join( 30000 ) )
                 {
                     // no throw here: it would hide the failure that left a dialog open
-                    Post( () => Application.ExitThread() );
+                    if( Form.IsHandleCreated )
+                    {
+                        Post( () => Application.ExitThread() );
+                    }
                     m_zThread.Join( 5000 );
                 }
             }
@@ -178,6 +181,9 @@ namespace StatusBoard.Tests
         {
             Form zDialog = null;
             WaitFor( () => null != ( zDialog = Application.OpenForms.Cast<Form>().FirstOrDefault( zForm => zForm.Visible && zForm.Text == sTitle ) ), "dialog " + sTitle );
+            // Mono shows the window before its modal loop runs; a dialog closed in between keeps
+            // that loop running for good
+            Thread.Sleep( 300 );
             return zDialog;
         }
 
@@ -284,6 +290,19 @@ namespace StatusBoard.Tests
             return Pages<StatusClientControl>().Last();
         }
 
+        /// <summary>
+        /// A new server with two clients connected to it through File > Connect...
+        /// </summary>
+        public StatusClientControl[] TwoClients( string sName, bool bChat, out int nPort )
+        {
+            nPort = FreePort();
+            NewServer( sName, nPort, bChat );
+            StatusClientControl[] arrayClients = { Connect( "127.0.0.1", nPort ), Connect( "127.0.0.1", nPort ) };
+            WaitConnected( arrayClients[ 0 ] );
+            WaitConnected( arrayClients[ 1 ] );
+            return arrayClients;
+        }
+
         public ConnectionState State( StatusClientControl zClient )
         {
             return Do( () => (ConnectionState)Get( zClient, "m_eLastState" ) );
@@ -336,7 +355,10 @@ namespace StatusBoard.Tests
         public void Answer( Form zDialog, string sButton )
         {
             Press( zDialog, sButton );
-            WaitFor( () => !zDialog.Visible, zDialog.Text + " to close" );
+            WaitFor( () => !Application.OpenForms.Cast<Form>().Contains( zDialog ), zDialog.Text + " to close" );
+            // the modal loop unwinds after the window goes; a quit posted before would end that
+            // loop instead of the board's
+            Thread.Sleep( 300 );
         }
         #endregion
     }

@@ -136,12 +136,9 @@ namespace StatusBoard.Tests
         {
             using( Board zBoard = new Board() )
             {
-                int nPort = Board.FreePort();
-                zBoard.NewServer( "Fields", nPort, true );
-                StatusClientControl zA = zBoard.Connect( "127.0.0.1", nPort );
-                StatusClientControl zB = zBoard.Connect( "127.0.0.1", nPort );
-                zBoard.WaitConnected( zA );
-                zBoard.WaitConnected( zB );
+                int nPort;
+                StatusClientControl[] arrayClients = zBoard.TwoClients( "Fields", true, out nPort );
+                StatusClientControl zA = arrayClients[ 0 ], zB = arrayClients[ 1 ];
                 Func<StatusClientControl, string> Values = zClient => string.Join( ",", zBoard.Fields( zClient ).Select( zField => zField.Description + "=" + zField.Value ) );
 
                 zBoard.AddItem( zA, "Lamp", FieldType.CheckBox, "On\r\nOff", "Off" );
@@ -190,12 +187,9 @@ namespace StatusBoard.Tests
         {
             using( Board zBoard = new Board() )
             {
-                int nPort = Board.FreePort();
-                zBoard.NewServer( "Talk", nPort, true );
-                StatusClientControl zA = zBoard.Connect( "127.0.0.1", nPort );
-                StatusClientControl zB = zBoard.Connect( "127.0.0.1", nPort );
-                zBoard.WaitConnected( zA );
-                zBoard.WaitConnected( zB );
+                int nPort;
+                StatusClientControl[] arrayClients = zBoard.TwoClients( "Talk", true, out nPort );
+                StatusClientControl zA = arrayClients[ 0 ], zB = arrayClients[ 1 ];
 
                 zBoard.Do( () =>
                 {
@@ -219,12 +213,9 @@ namespace StatusBoard.Tests
         {
             using( Board zBoard = new Board() )
             {
-                int nPort = Board.FreePort();
-                zBoard.NewServer( "Crowd", nPort, false );
-                StatusClientControl zA = zBoard.Connect( "127.0.0.1", nPort );
-                StatusClientControl zB = zBoard.Connect( "127.0.0.1", nPort );
-                zBoard.WaitConnected( zA );
-                zBoard.WaitConnected( zB );
+                int nPort;
+                StatusClientControl[] arrayClients = zBoard.TwoClients( "Crowd", false, out nPort );
+                StatusClientControl zA = arrayClients[ 0 ], zB = arrayClients[ 1 ];
 
                 zBoard.Click( zA, "btnPeers_Click" );
                 zBoard.WaitFor( () => zBoard.Log.Any( sLine => sLine.EndsWith( "-- Current Peers --" ) ), "the peers" );
@@ -238,12 +229,9 @@ namespace StatusBoard.Tests
             using( Board zBoard = new Board() )
             {
                 ClientInfoSet.Instance.PopupTimeout = 5;
-                int nPort = Board.FreePort();
-                zBoard.NewServer( "Pop", nPort, true );
-                StatusClientControl zA = zBoard.Connect( "127.0.0.1", nPort );
-                StatusClientControl zB = zBoard.Connect( "127.0.0.1", nPort );
-                zBoard.WaitConnected( zA );
-                zBoard.WaitConnected( zB );
+                int nPort;
+                StatusClientControl[] arrayClients = zBoard.TwoClients( "Pop", true, out nPort );
+                StatusClientControl zA = arrayClients[ 0 ], zB = arrayClients[ 1 ];
                 zBoard.Do( () => ( (CheckBox)Board.Get( zA, "checkChatInPopup" ) ).Checked = true );
                 zBoard.Do( () => ( (CheckBox)Board.Get( zA, "checkStaticPopup" ) ).Checked = true );
 
