@@ -14,7 +14,6 @@ namespace Support.UI
 		private const int MAX_PANEL_HEIGHT = 480;
 
 		private Form m_zForm;
-		private Panel m_zPanel;
 
 		public QueryPanelDialog(string sTitle, int nWidth, bool bStretchControls)
 			: this(sTitle, nWidth, nWidth / 2, bStretchControls)
@@ -29,7 +28,6 @@ namespace Support.UI
 		private QueryPanelDialog(Panel zPanel, string sTitle, int nWidth, int nLabelWidth, bool bStretchControls)
 			: base(zPanel, nLabelWidth, bStretchControls)
 		{
-			m_zPanel = zPanel;
 			m_zForm = new Form();
 			m_zForm.Text = sTitle;
 			m_zForm.FormBorderStyle = FormBorderStyle.FixedDialog;
@@ -39,9 +37,9 @@ namespace Support.UI
 			m_zForm.ShowInTaskbar = false;
 			m_zForm.ClientSize = new Size(nWidth, MAX_PANEL_HEIGHT + BUTTON_AREA_HEIGHT);
 
-			m_zPanel.AutoScroll = true;
-			m_zPanel.Bounds = new Rectangle(0, 0, nWidth, MAX_PANEL_HEIGHT);
-			m_zPanel.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
+			zPanel.AutoScroll = true;
+			zPanel.Bounds = new Rectangle(0, 0, nWidth, MAX_PANEL_HEIGHT);
+			zPanel.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
 
 			Button btnOK = new Button();
 			btnOK.Text = "OK";
@@ -55,7 +53,7 @@ namespace Support.UI
 			btnCancel.Location = new Point(nWidth - 84, MAX_PANEL_HEIGHT + 8);
 			btnCancel.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
 
-			m_zForm.Controls.Add(m_zPanel);
+			m_zForm.Controls.Add(zPanel);
 			m_zForm.Controls.Add(btnOK);
 			m_zForm.Controls.Add(btnCancel);
 			m_zForm.AcceptButton = btnOK;
