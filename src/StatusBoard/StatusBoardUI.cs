@@ -298,7 +298,10 @@ namespace StatusBoard
       // Measured once with the logger's Courier New font. Because that font is fixed-width, one
       // character's width times the line length gives the pixel width used for the horizontal
       // scroll.
-      m_fCharWidth = CreateGraphics().MeasureString("X", listBoxLogger.Font).Width;
+      using(Graphics zGraphics = CreateGraphics())
+      {
+        m_fCharWidth = zGraphics.MeasureString("X", listBoxLogger.Font).Width;
+      }
 
       IniManager.RestoreState(this, m_zIniManager.GetValue(Name));
 
@@ -643,7 +646,11 @@ namespace StatusBoard
         zBuilder.AppendLine(sValue);
       }
 
-      Clipboard.SetText(zBuilder.ToString());
+      // the clipboard takes no empty text
+      if(0 < zBuilder.Length)
+      {
+        Clipboard.SetText(zBuilder.ToString());
+      }
     }
 
     private void copyAllToClipboardToolStripMenuItem_Click(object sender, EventArgs e)
@@ -655,7 +662,10 @@ namespace StatusBoard
         zBuilder.AppendLine(sValue);
       }
 
-      Clipboard.SetText(zBuilder.ToString());
+      if(0 < zBuilder.Length)
+      {
+        Clipboard.SetText(zBuilder.ToString());
+      }
     }
 
     private void clearToolStripMenuItem_Click(object sender, EventArgs e)

@@ -83,6 +83,7 @@ namespace StatusBoard
 			catch (Exception e)
 			{
 				Support.IO.Logger.AddLogLine("AttemptConnection Exception: " + e.ToString());
+				m_zSocket.Close();
 				return(false);
 			}
 
@@ -106,7 +107,7 @@ namespace StatusBoard
 				byte[] arrayHeader = null;
 				string sName = string.Empty;
 				arrayHeader = ReadHeader(); //read password request
-				if(StatusSocket.CMD_PASSWD == arrayHeader[HEADER_INDEX_CMD])
+				if(null != arrayHeader && StatusSocket.CMD_PASSWD == arrayHeader[HEADER_INDEX_CMD])
 				{
 					byte[] arrayNameBuffer = ReadDataEncrypted(arrayHeader);
 					if(4 < arrayHeader.Length)

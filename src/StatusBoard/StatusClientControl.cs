@@ -482,6 +482,14 @@ namespace StatusBoard
 
         public void AddStatusFieldControl( StatusField zField )
         {
+            // Marshalled before the lock is taken, so no thread holds the lock while it waits on
+            // the UI thread.
+            if( InvokeRequired )
+            {
+                Invoke( new StatusFieldParameterDelegate( AddStatusFieldControl ), zField );
+                return;
+            }
+
             lock( m_zLockObject )
             {
                 AddStatusFieldControlUnlocked( zField );
@@ -494,8 +502,7 @@ namespace StatusBoard
 
         private void AddStatusFieldControlUnlocked( StatusField zField )
         {
-            // When marshalled, this runs under the caller's lock on another thread.
-            // UpdateStatusFieldPanel already runs on the UI thread, so it calls this directly.
+            // Its callers already run on the UI thread, under their lock.
             if( InvokeRequired )
             {
                 Invoke( new StatusFieldParameterDelegate( AddStatusFieldControlUnlocked ), zField );
@@ -520,6 +527,12 @@ namespace StatusBoard
 
         public void EditStatusFieldControl( StatusField zField )
         {
+            if( InvokeRequired )
+            {
+                Invoke( new StatusFieldParameterDelegate( EditStatusFieldControl ), zField );
+                return;
+            }
+
             lock( m_zLockObject )
             {
                 // The indexer throws KeyNotFoundException if the Id is not present.
@@ -607,7 +620,10 @@ namespace StatusBoard
                 int nSelectedIndex = -1;
 
                 nSelectedIndex = GetStatusFieldControlIndex( nId );
-
+                if( -1 == nSelectedIndex )
+                {
+                    return( false );
+                }
 
                 zControlSelected = m_listStatusFieldControls[ nSelectedIndex ];
 

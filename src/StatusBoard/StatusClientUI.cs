@@ -64,7 +64,7 @@ namespace StatusBoard
 			byte[] array = new byte[4];
 			byte[] array2 = null;
 			int i = 0;
-			while (i < arrayWrapped.Length - 4)
+			while (i <= arrayWrapped.Length - 4)
 			{
 				System.Array.Copy(arrayWrapped, i, array, 0, 4);
 				if (base.IsDataPending(array))
@@ -217,7 +217,7 @@ namespace StatusBoard
 			if (array != null)
 			{
 				array2 = this.ReadDataEncrypted(array);
-				if (2 == array2.Length && array2[0] == 1)
+				if (array2 != null && 2 == array2.Length && array2[0] == 1)
 				{
 					this.m_zStatusClientControl.UpdateState(ConnectionState.Connected);
 					this.m_zStatusClientControl.EnableChat(this.m_bChatEnabled);

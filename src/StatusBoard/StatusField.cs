@@ -111,7 +111,7 @@ namespace StatusBoard
 		/// </summary>
 		public StatusField DeepCopy()
 		{
-			return new StatusField(Id, Description, Value, Options, Type);
+			return new StatusField(Id, Description, Value, Options, Type) { LastUpdated = LastUpdated };
 		}
 	}
 }

@@ -88,16 +88,15 @@ namespace StatusBoard
 		/// </summary>
 		public void UpdateVariables()
 		{
-			// Set before the Invoke check, so the flag is already up on the calling thread while
-			// the UI thread repeats the work.
-			m_bIgnoreEvents = true;
-
 			// Widgets may only be touched on the UI thread; marshal the call there and stop.
 			if (true == InvokeRequired)
 			{
 				Invoke(new NoParameterDelegate(UpdateVariables));
 				return;
 			}
+
+			// Raised on the UI thread only, so a user's change handled there is never dropped.
+			m_bIgnoreEvents = true;
 
 			lock (m_zLockObject)
 			{
@@ -114,9 +113,9 @@ namespace StatusBoard
 						txtValue.Visible = false;
 
 						// A checkbox needs exactly two options, checked meaning Options[0] and
-						// unchecked Options[1]; with any other count the box is left unchanged
-						// apart from its text being cleared.
-						if (2 == StatusField.Options.Length)
+						// unchecked Options[1]; with any other count, or none, the box is left
+						// unchanged apart from its text being cleared.
+						if (null != StatusField.Options && 2 == StatusField.Options.Length)
 						{
 							checkValue.Checked = StatusField.Value.Equals(StatusField.Options[0]);
 							checkValue.Text = checkValue.Checked ? StatusField.Options[0] : StatusField.Options[1];
@@ -134,7 +133,7 @@ namespace StatusBoard
 						// wins.
 						int nSelectedIndex = -1;
 
-						foreach (string sOption in StatusField.Options)
+						foreach (string sOption in StatusField.Options ?? new string[0])
 						{
 							comboValue.Items.Add(sOption);
 							if (sOption.Equals(StatusField.Value))
@@ -165,7 +164,7 @@ namespace StatusBoard
 						txtValue.Visible = false;
 
 						comboValue.Items.Clear();
-						foreach (string sOption in StatusField.Options)
+						foreach (string sOption in StatusField.Options ?? new string[0])
 						{
 							comboValue.Items.Add(sOption);
 						}
@@ -234,7 +233,7 @@ namespace StatusBoard
 			{
 				// With other than two options the Value is not changed, yet the edit request is
 				// still sent.
-				if (2 == StatusField.Options.Length)
+				if (null != StatusField.Options && 2 == StatusField.Options.Length)
 				{
 					StatusField.Value = checkValue.Checked ? StatusField.Options[0] : StatusField.Options[1];
 				}

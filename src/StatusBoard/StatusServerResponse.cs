@@ -54,8 +54,16 @@ namespace StatusBoard
 				sIp = sIp.Substring(0, nEnd);
 			}
 
-			System.Net.IPHostEntry dnsEntry = System.Net.Dns.GetHostEntry(sIp);
-			m_sClientIdString = dnsEntry.HostName + " [" + sIp + "]";
+			string sHostName = sIp;
+			try
+			{
+				sHostName = System.Net.Dns.GetHostEntry(sIp).HostName;
+			}
+			catch (Exception)
+			{
+				//no reverse entry, the address names the client
+			}
+			m_sClientIdString = sHostName + " [" + sIp + "]";
 		}//end StatusServerResponse
 
 		public override string ToString()

@@ -102,6 +102,7 @@ namespace StatusBoard
 
 					if(0 >= nCurrentReadCount) //Read returns zero when remote connection closes
 					{
+						m_bClosedSocket = true;
 						nTotalReadCount = -1;
 						break;
 					}
@@ -133,6 +134,8 @@ namespace StatusBoard
 			byte[] arrayData;
 
 			arrayData = ReadData(arrayHeader);
+			if(null == arrayData)
+				return(null);
 
 			switch(eType)
 			{
@@ -217,7 +220,7 @@ namespace StatusBoard
 				memData.Close();
 
 				m_zNetworkStream.ReadTimeout = nDefaultTimeout;
-				return(arrayData);
+				return(-1 == nTotalReadCount ? null : arrayData); //cut off partway is no data
 			}
 			catch (Exception)
 			{
@@ -339,7 +342,7 @@ namespace StatusBoard
 			int nByteCount = 0;
 			while(nTotalWriteCount < nLength)
 			{
-				m_zNetworkStream.Write(arrayData, (nOffset + nTotalWriteCount), nMaxPacketSize);
+				WriteBytes(arrayData, (nOffset + nTotalWriteCount), nMaxPacketSize);
 				nByteCount += nMaxPacketSize;
 				if(MAX_DATA_BLOCKS_WRITTEN_WITHOUT_RESPONSE == nByteCount)
 				{
@@ -461,11 +464,13 @@ namespace StatusBoard
 		{
 			byte[] headerdata;
 			headerdata = ReadHeader();
-			if(StatusSocket.CMD_RSA_PUBLIC_KEY != headerdata[HEADER_INDEX_CMD])
+			if(null == headerdata || StatusSocket.CMD_RSA_PUBLIC_KEY != headerdata[HEADER_INDEX_CMD])
 				return(false);
 
 			byte[] ser_rsa_key =  null;
 			ser_rsa_key = ReadData(headerdata);
+			if(null == ser_rsa_key)
+				return(false);
 			WRITER_RSA = new System.Security.Cryptography.RSACryptoServiceProvider();
 			System.Security.Cryptography.RSAParameters param = new System.Security.Cryptography.RSAParameters();
 			System.Xml.Serialization.XmlSerializer writer = new System.Xml.Serialization.XmlSerializer(param.GetType());
@@ -500,30 +505,30 @@ namespace StatusBoard
 			
 			//IV
 			headerdata = ReadHeader();
-			if(StatusSocket.CMD_SYM_IV != headerdata[HEADER_INDEX_CMD])
+			if(null == headerdata || StatusSocket.CMD_SYM_IV != headerdata[HEADER_INDEX_CMD])
 				return(false);
 
 			key_iv = ReadDataEncrypted(headerdata, EncryptionType.RSA);
-			if(16 != key_iv.Length)
+			if(null == key_iv || 16 != key_iv.Length)
 				return(false);
 			m_zRijndael.IV = key_iv;
 
 			System.IO.MemoryStream cat_keys_stream = new System.IO.MemoryStream();
 			//ONE
 			headerdata = ReadHeader();
-			if(StatusSocket.CMD_SYM_KEY_ONE != headerdata[HEADER_INDEX_CMD])
+			if(null == headerdata || StatusSocket.CMD_SYM_KEY_ONE != headerdata[HEADER_INDEX_CMD])
 				return(false);
 			key_iv = ReadDataEncrypted(headerdata, EncryptionType.RSA);
-			if(16 != key_iv.Length)
+			if(null == key_iv || 16 != key_iv.Length)
 				return(false);
 			cat_keys_stream.Write(key_iv, 0, key_iv.Length);
 	
 			//TWO
 			headerdata = ReadHeader();
-			if(StatusSocket.CMD_SYM_KEY_TWO != headerdata[HEADER_INDEX_CMD])
+			if(null == headerdata || StatusSocket.CMD_SYM_KEY_TWO != headerdata[HEADER_INDEX_CMD])
 				return(false);
 			key_iv = ReadDataEncrypted(headerdata, EncryptionType.RSA);
-			if(16 != key_iv.Length)
+			if(null == key_iv || 16 != key_iv.Length)
 				return(false);
 			cat_keys_stream.Write(key_iv, 0, key_iv.Length);
 

@@ -28,6 +28,8 @@ namespace StatusBoard.Tests
             int nPort = Board.FreePort();
             ServerStatusFieldSet zSet = new ServerStatusFieldSet( nPort, "Saved", "", "", false, true );
             zSet.AddNewStatusItem( new StatusField( -1, "Build", "green", new string[ 0 ], FieldType.TextBox ) );
+            // a check box made without options
+            zSet.AddNewStatusItem( new StatusField { Description = "Lamp", Value = "False" } );
             zSet.Serialize( Path.Combine( Board.Dir, "a.server.xml" ) );
             new ServerStatusFieldSet( Board.FreePort(), "Idle", "", "", false, false ).Serialize( Path.Combine( Board.Dir, "b.server.xml" ) );
             Board.SetStatic( typeof( ClientInfoSet ), "s_zInstance", null );
@@ -43,7 +45,7 @@ namespace StatusBoard.Tests
                 Assert.Equal( 1, listServers.Count( zServer => zServer.Connected ) );
                 StatusClientControl zClient = zBoard.Pages<StatusClientControl>().Single();
                 zBoard.WaitConnected( zClient );
-                zBoard.WaitFor( () => 1 == zBoard.Fields( zClient ).Count, "the saved field" );
+                zBoard.WaitFor( () => 2 == zBoard.Fields( zClient ).Count, "the saved fields" );
                 Assert.Equal( "green", zBoard.Fields( zClient )[ 0 ].Value );
             }
         }
@@ -205,6 +207,18 @@ namespace StatusBoard.Tests
 
                 zBoard.Click( zA, "clearChatToolStripMenuItem_Click" );
                 zBoard.WaitFor( () => "" == Chat( zA ), "Clear Chat" );
+
+                // a field arrives while the UI thread is about to send chat, which takes the same lock
+                zBoard.Post( () =>
+                {
+                    Thread.Sleep( 1000 );
+                    ( (TextBox)Board.Get( zA, "txtChat" ) ).Text = "busy";
+                    Board.Call( zA, "btnSend_Click", null, EventArgs.Empty );
+                } );
+                Thread.Sleep( 200 );
+                zB.UIClient.RequestAddItem( new StatusField( -1, "Raced", "", null, FieldType.TextBox ) );
+                Assert.True( zBoard.Form.BeginInvoke( new Action( () => {} ) ).AsyncWaitHandle.WaitOne( 10000 ), "the UI thread is stuck" );
+                zBoard.WaitFor( () => Chat( zB ).Contains( "alice: busy" ) && 1 == zBoard.Fields( zA ).Count, "the chat and the field" );
             }
         }
 
@@ -310,6 +324,13 @@ namespace StatusBoard.Tests
                 // the countdown runs 20 seconds
                 zBoard.WaitFor( () => ConnectionState.Connected == zBoard.State( zClient ), "the reconnect", 40 );
 
+                // the server's end drops without a word
+                foreach( Socket zSocket in ( (Dictionary<StatusServerResponse, Socket>)Board.Get( Board.Get( zServer, "m_zStatusServer" ), "m_dictionaryResponses" ) ).Values )
+                {
+                    zSocket.Shutdown( SocketShutdown.Both );
+                }
+                zBoard.WaitFor( () => zCountdown.Visible, "the countdown after a dropped link" );
+
                 zBoard.Press( zClient, "Remove Connection" );
                 zBoard.Answer( "Remove Connection?", "Yes" );
                 zBoard.WaitFor( () => 0 == zBoard.Pages<StatusClientControl>().Count, "the tab to go" );
@@ -339,6 +360,13 @@ namespace StatusBoard.Tests
 
                 zBoard.Menu( "clear" );
                 zBoard.WaitFor( () => 0 == zList.Items.Count, "Clear" );
+
+                // nothing to copy: the clipboard keeps what it had
+                foreach( string sMenu in new[] { "copySelected", "copyAll" } )
+                {
+                    zBoard.Do( () => Board.Call( zBoard.Form, sMenu + "ToClipboardToolStripMenuItem_Click", null, EventArgs.Empty ) );
+                }
+                Assert.EndsWith( "first", zBoard.Do( () => Clipboard.GetText() ).TrimEnd() );
             }
         }
 

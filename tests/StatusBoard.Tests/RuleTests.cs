@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using System.Windows.Forms;
 using Support.IO;
 using Support.UI;
@@ -18,7 +20,8 @@ namespace StatusBoard.Tests
     {
         private class NoLog : LoggerI
         {
-            public void AddLogLines( string[] arrayLines ) {}
+            public List<string> Lines = new List<string>();
+            public void AddLogLines( string[] arrayLines ) { lock( Lines ) { Lines.AddRange( arrayLines ); } }
             public void ClearLog() {}
         }
 
@@ -134,6 +137,46 @@ namespace StatusBoard.Tests
                     zServer.Shutdown();
                 }
             }
+        }
+
+        [Fact]
+        public void Handshake_PeerThatHangsUpIsAFailedConnect()
+        {
+            Logger.InitLogger( new NoLog(), false );
+            // a peer that hangs up at once, and one that takes the key and hangs up partway
+            // through the first key block
+            foreach( bool bPartial in new[] { false, true } )
+            {
+                TcpListener zListener = new TcpListener( IPAddress.Loopback, 0 );
+                zListener.Start();
+                Thread zPeer = new Thread( () =>
+                {
+                    using( Socket zSocket = zListener.AcceptSocket() )
+                    {
+                        if( bPartial )
+                        {
+                            BinaryReader zReader = new BinaryReader( new NetworkStream( zSocket ) );
+                            zReader.ReadBytes( StatusSocket.ReadInt( zReader.ReadBytes( 4 ), 1 ) );
+                            zSocket.Send( new byte[] { 4, 0, 1, 0, 7, 7, 7, 7, 7, 7, 7, 7, 7, 7 } );
+                        }
+                    }
+                } );
+                zPeer.Start();
+                Assert.False( new PasswordClient( ( (IPEndPoint)zListener.LocalEndpoint ).Port, "" ).AttemptConnection() );
+                zPeer.Join();
+                zListener.Stop();
+            }
+
+            // a client that hangs up before its key: the server lets it go without an error
+            NoLog zLog = new NoLog();
+            Logger.InitLogger( zLog, false );
+            int nPort = Board.FreePort();
+            StatusServer zServer = new StatusServer( new ServerStatusFieldSet( nPort, "Rules", "", "", false, false ) );
+            Assert.True( zServer.Start() );
+            new TcpClient( "127.0.0.1", nPort ).Close();
+            Thread.Sleep( 1000 );
+            zServer.Shutdown();
+            Assert.DoesNotContain( zLog.Lines.ToArray(), sLine => sLine.Contains( "Exception" ) );
         }
 
         [Fact]

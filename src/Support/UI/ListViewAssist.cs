@@ -100,22 +100,24 @@ namespace Support.UI{
             // Move selection loop.
             if( 0 < nAmount )
             {
-                for(; -1 < nStartIndex; nStartIndex-=nAmount )
+                for(; -1 < nStartIndex; nStartIndex-- )
                 {
                     lvi = ((ListViewItem)alList[nStartIndex]);
                     nIndex = lvi.Index;
                     lv.Items.RemoveAt( nIndex );
-                    lv.Items.Insert( (nIndex+nAmount), lvi );
+                    // Kept above the places that the selected items below it need.
+                    lv.Items.Insert( Math.Min( (nIndex+nAmount), lv.Items.Count-(alList.Count-1-nStartIndex) ), lvi );
                 }
             }
             if( 0 > nAmount )
             {
-                for(; nStartIndex < alList.Count; nStartIndex-=nAmount )
+                for(; nStartIndex < alList.Count; nStartIndex++ )
                 {
                     lvi = ((ListViewItem)alList[nStartIndex]);
                     nIndex = lvi.Index;
                     lv.Items.RemoveAt( nIndex );
-                    lv.Items.Insert( (nIndex+nAmount), lvi );
+                    // Kept below the places that the selected items above it need.
+                    lv.Items.Insert( Math.Max( (nIndex+nAmount), nStartIndex ), lvi );
                 }
             }
 		}
@@ -150,7 +152,9 @@ namespace Support.UI{
 			if( 0 == zClientSize.Width )
 				return;
 
-			lvInput.Visible = false;
+			bool bVisible = lvInput.Visible;
+			if( bVisible )
+				lvInput.Visible = false;
 			lvInput.SuspendLayout();
 
 			// Allocate memory.
@@ -171,7 +175,8 @@ namespace Support.UI{
 					(int)(arrayWidthPercents[i] * lvInput.ClientSize.Width);
 
 			lvInput.ResumeLayout();
-			lvInput.Visible = true;
+			if( bVisible )
+				lvInput.Visible = true;
 		}
 	}
 }
