@@ -239,8 +239,7 @@ namespace StatusBoard
                 {
                     try
                     {
-                        TransmitHeaderDataEncrypted(byCmd, arrayData, 0, arrayData.Length);
-                        return(true);
+                        return(TransmitHeaderDataEncrypted(byCmd, arrayData, 0, arrayData.Length));
                     }
                     catch(Exception)
                     {
@@ -483,7 +482,10 @@ namespace StatusBoard
 		public void Shutdown()
 		{
 			m_bRun = false;
-			TransmitHeader(StatusSocket.CMD_SHUTDOWN);
+			lock(m_zLockTransmitObject)
+			{
+				TransmitHeader(StatusSocket.CMD_SHUTDOWN);
+			}
 			System.Threading.Thread.Sleep(1000);
 			try
 			{

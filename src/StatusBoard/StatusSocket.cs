@@ -224,6 +224,7 @@ namespace StatusBoard
 			}
 			catch (Exception)
 			{
+				m_zNetworkStream.ReadTimeout = nDefaultTimeout;
 				m_bClosedSocket = true;
 				nTotalReadCount = -1;
 			}
@@ -255,15 +256,18 @@ namespace StatusBoard
 			WriteBytes(m_arrayTransmitHeaderData, 0, StatusSocket.HEADER_SIZE);
 		}
 		
-		private void WriteBytes(byte[] arrayBuffer, int nOffset, int nCount)
+		private bool WriteBytes(byte[] arrayBuffer, int nOffset, int nCount)
 		{
 			try
 			{
 				m_zNetworkStream.Write(arrayBuffer, nOffset, nCount);
+				return(true);
 			}
 			catch (Exception)
 			{
-				//our socket died reading from it, socket shouldve been checked before sending
+				//our socket died, the caller learns that nothing was sent
+				m_bClosedSocket = true;
+				return(false);
 			}
 		}
 
@@ -335,14 +339,16 @@ namespace StatusBoard
 
 			m_arrayTransmitHeaderData[HEADER_INDEX_CMD] = byCmd;
 			WriteInt(m_arrayTransmitHeaderData, HEADER_INDEX_DATA_LENGTH, nLength);
-			WriteBytes(m_arrayTransmitHeaderData, 0, StatusSocket.HEADER_SIZE);
+			if(!WriteBytes(m_arrayTransmitHeaderData, 0, StatusSocket.HEADER_SIZE))
+				return(false);
 
 			int nMaxPacketSize = MTUSIZE < nLength ? MTUSIZE : nLength;
 			int nTotalWriteCount = 0;
 			int nByteCount = 0;
 			while(nTotalWriteCount < nLength)
 			{
-				WriteBytes(arrayData, (nOffset + nTotalWriteCount), nMaxPacketSize);
+				if(!WriteBytes(arrayData, (nOffset + nTotalWriteCount), nMaxPacketSize))
+					return(false);
 				nByteCount += nMaxPacketSize;
 				if(MAX_DATA_BLOCKS_WRITTEN_WITHOUT_RESPONSE == nByteCount)
 				{
