@@ -61,16 +61,16 @@ namespace StatusBoard
 		}
 		private void ParseWrappedMessages(byte[] arrayWrapped)
 		{
-			byte[] array = new byte[4];
+			byte[] array = new byte[HEADER_SIZE];
 			byte[] array2 = null;
 			int i = 0;
-			while (i <= arrayWrapped.Length - 4)
+			while (i <= arrayWrapped.Length - HEADER_SIZE)
 			{
-				System.Array.Copy(arrayWrapped, i, array, 0, 4);
+				System.Array.Copy(arrayWrapped, i, array, 0, HEADER_SIZE);
 				if (base.IsDataPending(array))
 				{
-					int num = StatusSocket.ReadInt(array, 1);
-					i += 4;
+					int num = StatusSocket.ReadInt(array, HEADER_INDEX_DATA_LENGTH);
+					i += HEADER_SIZE;
 					if (i <= arrayWrapped.Length - num)
 					{
 						array2 = new byte[num];
@@ -87,15 +87,15 @@ namespace StatusBoard
 				else
 				{
 					this.ProcessHeader(array, null);
-					i += 4;
+					i += HEADER_SIZE;
 				}
 			}
 		}
 		private void ProcessHeader(byte[] arrayHeader, byte[] arrayPostHeader)
 		{
-			switch (arrayHeader[0])
+			switch (arrayHeader[HEADER_INDEX_CMD])
 			{
-			case 17:
+			case CMD_REFRESH_ITEMS:
 				if (arrayPostHeader != null)
 				{
 					StatusFieldSet statusFieldSet = StatusFieldSet.Deserialize(arrayPostHeader);
@@ -103,7 +103,7 @@ namespace StatusBoard
 					return;
 				}
 				break;
-			case 18:
+			case CMD_ADD_ITEM:
 				if (arrayPostHeader != null)
 				{
 					StatusField field = StatusField.Deserialize(arrayPostHeader);
@@ -111,7 +111,7 @@ namespace StatusBoard
 					return;
 				}
 				break;
-			case 19:
+			case CMD_EDIT_ITEM:
 				if (arrayPostHeader != null)
 				{
 					StatusField field2 = StatusField.Deserialize(arrayPostHeader);
@@ -119,12 +119,12 @@ namespace StatusBoard
 					return;
 				}
 				break;
-			case 20:
+			case CMD_REMOVE_ITEMS:
 				if (arrayPostHeader != null)
 				{
-					int[] array = new int[arrayPostHeader.Length / 3];
+					int[] array = new int[arrayPostHeader.Length / INT_SIZE];
 					int num = 0;
-					for (int i = 0; i < arrayPostHeader.Length; i += 3)
+					for (int i = 0; i < arrayPostHeader.Length; i += INT_SIZE)
 					{
 						array[num] = StatusSocket.ReadInt(arrayPostHeader, i);
 						num++;
@@ -133,7 +133,7 @@ namespace StatusBoard
 					return;
 				}
 				break;
-			case 21:
+			case CMD_MOVE_ITEM_DOWN:
 				if (arrayPostHeader != null)
 				{
 					int num2 = StatusSocket.ReadInt(arrayPostHeader, 0);
@@ -141,24 +141,24 @@ namespace StatusBoard
 					return;
 				}
 				break;
-			case 23:
+			case CMD_LIST_PEERS:
 			{
 				string[] array2 = SerializationUtils.GenericDeserialize<string[]>(arrayPostHeader);
 				Logger.AddLogLine("-- Current Peers --");
 				Logger.AddLogLines(array2);
 				return;
 			}
-			case 24:
+			case CMD_SHUTDOWN:
 				this.Shutdown();
 				return;
-			case 25:
+			case CMD_PASSWD:
 				if (arrayPostHeader != null && 1 == arrayPostHeader.Length)
 				{
 					this.m_zStatusClientControl.EnableEdit(arrayPostHeader[0] == 1);
 					return;
 				}
 				break;
-			case 26:
+			case CMD_CHAT_MSG:
 			{
 				byte b = arrayPostHeader[0];
 				byte b2 = arrayPostHeader[1];
@@ -172,7 +172,7 @@ namespace StatusBoard
 				}
 				break;
 			}
-			case 27:
+			case CMD_CHAT_LOG:
 				this.ParseWrappedMessages(arrayPostHeader);
 				return;
 			default:
@@ -184,7 +184,7 @@ namespace StatusBoard
 		{
 			this.m_bClosedSocket = true;
 			this.m_bRun = false;
-			this.TransmitHeader(24);
+			this.TransmitHeader(CMD_SHUTDOWN);
 			try
 			{
 				this.m_zSocket.Close();
@@ -211,7 +211,7 @@ namespace StatusBoard
 		public void TransmitCredentials(string sPassword)
 		{
 			byte[] bytes = StatusSocket.s_zEncoder.GetBytes(sPassword);
-			this.TransmitHeaderDataEncrypted(25, bytes, 0, bytes.Length);
+			this.TransmitHeaderDataEncrypted(CMD_PASSWD, bytes, 0, bytes.Length);
 			byte[] array = this.ReadHeader();
 			byte[] array2 = null;
 			if (array != null)
