@@ -22,17 +22,17 @@ namespace StatusBoard
 		}
 		private void ClientThread()
 		{
-			byte[] array = null;
+			byte[] arrayHeader = null;
 			try
 			{
 				this.RequestRefreshItems();
 				this.RequestChatLog();
 				while (this.m_bRun && !this.m_bClosedSocket)
 				{
-					array = this.ReadHeader();
-					if (array != null)
+					arrayHeader = this.ReadHeader();
+					if (arrayHeader != null)
 					{
-						this.ParseHeader(array);
+						this.ParseHeader(arrayHeader);
 					}
 				}
 			}
@@ -61,32 +61,32 @@ namespace StatusBoard
 		}
 		private void ParseWrappedMessages(byte[] arrayWrapped)
 		{
-			byte[] array = new byte[HEADER_SIZE];
-			byte[] array2 = null;
+			byte[] arrayHeader = new byte[HEADER_SIZE];
+			byte[] arrayData = null;
 			int i = 0;
 			while (i <= arrayWrapped.Length - HEADER_SIZE)
 			{
-				System.Array.Copy(arrayWrapped, i, array, 0, HEADER_SIZE);
-				if (base.IsDataPending(array))
+				System.Array.Copy(arrayWrapped, i, arrayHeader, 0, HEADER_SIZE);
+				if (base.IsDataPending(arrayHeader))
 				{
-					int num = StatusSocket.ReadInt(array, HEADER_INDEX_DATA_LENGTH);
+					int nDataLength = StatusSocket.ReadInt(arrayHeader, HEADER_INDEX_DATA_LENGTH);
 					i += HEADER_SIZE;
-					if (i <= arrayWrapped.Length - num)
+					if (i <= arrayWrapped.Length - nDataLength)
 					{
-						array2 = new byte[num];
-						System.Array.Copy(arrayWrapped, i, array2, 0, num);
-						this.ProcessHeader(array, array2);
+						arrayData = new byte[nDataLength];
+						System.Array.Copy(arrayWrapped, i, arrayData, 0, nDataLength);
+						this.ProcessHeader(arrayHeader, arrayData);
 					}
 					else
 					{
 						Logger.AddLogLine("Server transferred a badly formatted wrapped message!");
 						return;
 					}
-					i += num;
+					i += nDataLength;
 				}
 				else
 				{
-					this.ProcessHeader(array, null);
+					this.ProcessHeader(arrayHeader, null);
 					i += HEADER_SIZE;
 				}
 			}
@@ -98,54 +98,49 @@ namespace StatusBoard
 			case CMD_REFRESH_ITEMS:
 				if (arrayPostHeader != null)
 				{
-					StatusFieldSet statusFieldSet = StatusFieldSet.Deserialize(arrayPostHeader);
-					this.m_zStatusClientControl.UpdateStatusFieldPanel(statusFieldSet);
+					this.m_zStatusClientControl.UpdateStatusFieldPanel(StatusFieldSet.Deserialize(arrayPostHeader));
 					return;
 				}
 				break;
 			case CMD_ADD_ITEM:
 				if (arrayPostHeader != null)
 				{
-					StatusField field = StatusField.Deserialize(arrayPostHeader);
-					this.m_zStatusClientControl.AddStatusFieldControl(field);
+					this.m_zStatusClientControl.AddStatusFieldControl(StatusField.Deserialize(arrayPostHeader));
 					return;
 				}
 				break;
 			case CMD_EDIT_ITEM:
 				if (arrayPostHeader != null)
 				{
-					StatusField field2 = StatusField.Deserialize(arrayPostHeader);
-					this.m_zStatusClientControl.EditStatusFieldControl(field2);
+					this.m_zStatusClientControl.EditStatusFieldControl(StatusField.Deserialize(arrayPostHeader));
 					return;
 				}
 				break;
 			case CMD_REMOVE_ITEMS:
 				if (arrayPostHeader != null)
 				{
-					int[] array = new int[arrayPostHeader.Length / INT_SIZE];
-					int num = 0;
+					int[] arrayIds = new int[arrayPostHeader.Length / INT_SIZE];
+					int nIndex = 0;
 					for (int i = 0; i < arrayPostHeader.Length; i += INT_SIZE)
 					{
-						array[num] = StatusSocket.ReadInt(arrayPostHeader, i);
-						num++;
+						arrayIds[nIndex] = StatusSocket.ReadInt(arrayPostHeader, i);
+						nIndex++;
 					}
-					this.m_zStatusClientControl.RemoveControls(array);
+					this.m_zStatusClientControl.RemoveControls(arrayIds);
 					return;
 				}
 				break;
 			case CMD_MOVE_ITEM_DOWN:
 				if (arrayPostHeader != null)
 				{
-					int num2 = StatusSocket.ReadInt(arrayPostHeader, 0);
-					this.m_zStatusClientControl.AdjustControlIndex(num2, false, false);
+					this.m_zStatusClientControl.AdjustControlIndex(StatusSocket.ReadInt(arrayPostHeader, 0), false, false);
 					return;
 				}
 				break;
 			case CMD_LIST_PEERS:
 			{
-				string[] array2 = SerializationUtils.GenericDeserialize<string[]>(arrayPostHeader);
 				Logger.AddLogLine("-- Current Peers --");
-				Logger.AddLogLines(array2);
+				Logger.AddLogLines(SerializationUtils.GenericDeserialize<string[]>(arrayPostHeader));
 				return;
 			}
 			case CMD_SHUTDOWN:
@@ -160,14 +155,11 @@ namespace StatusBoard
 				break;
 			case CMD_CHAT_MSG:
 			{
-				byte b = arrayPostHeader[0];
-				byte b2 = arrayPostHeader[1];
-				byte b3 = arrayPostHeader[2];
-				System.Drawing.Color color = System.Drawing.Color.FromArgb((int)b, (int)b2, (int)b3);
-				string text = StatusSocket.s_zEncoder.GetString(arrayPostHeader, 3, arrayPostHeader.Length - 3);
-				if (16 < text.Length)
+				System.Drawing.Color zColor = System.Drawing.Color.FromArgb(arrayPostHeader[0], arrayPostHeader[1], arrayPostHeader[2]);
+				string sText = StatusSocket.s_zEncoder.GetString(arrayPostHeader, 3, arrayPostHeader.Length - 3);
+				if (16 < sText.Length)
 				{
-					this.m_zStatusClientControl.AddChatText(color, text.Substring(0, 16), text.Substring(16, text.Length - 16), false);
+					this.m_zStatusClientControl.AddChatText(zColor, sText.Substring(0, 16), sText.Substring(16, sText.Length - 16), false);
 					return;
 				}
 				break;
@@ -210,18 +202,18 @@ namespace StatusBoard
 		}
 		public void TransmitCredentials(string sPassword)
 		{
-			byte[] bytes = StatusSocket.s_zEncoder.GetBytes(sPassword);
-			this.TransmitHeaderDataEncrypted(CMD_PASSWD, bytes, 0, bytes.Length);
-			byte[] array = this.ReadHeader();
-			byte[] array2 = null;
-			if (array != null)
+			byte[] arrayPassword = StatusSocket.s_zEncoder.GetBytes(sPassword);
+			this.TransmitHeaderDataEncrypted(CMD_PASSWD, arrayPassword, 0, arrayPassword.Length);
+			byte[] arrayHeader = this.ReadHeader();
+			byte[] arrayReply = null;
+			if (arrayHeader != null)
 			{
-				array2 = this.ReadDataEncrypted(array);
-				if (array2 != null && 2 == array2.Length && array2[0] == 1)
+				arrayReply = this.ReadDataEncrypted(arrayHeader);
+				if (arrayReply != null && 2 == arrayReply.Length && arrayReply[0] == 1)
 				{
 					this.m_zStatusClientControl.UpdateState(ConnectionState.Connected);
 					this.m_zStatusClientControl.EnableChat(this.m_bChatEnabled);
-					this.m_zStatusClientControl.EnableEdit(array2[1] == 1);
+					this.m_zStatusClientControl.EnableEdit(arrayReply[1] == 1);
 					this.StartClientThread();
 					return;
 				}
