@@ -517,7 +517,7 @@ namespace StatusBoard
             zControl.Anchor = ( AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right );
             // Rows are 28 pixels apart, starting at CONTROL_OFFSET_Y. The third field, at index 2,
             // goes at y = 4 + 56 = 60.
-            zControl.Location = new Point( 0, CONTROL_OFFSET_Y + ( m_listStatusFieldControls.Count * 28 ) );
+            zControl.Location = new Point( 0, CONTROL_OFFSET_Y + ( m_listStatusFieldControls.Count * StatusFieldControl.STATUS_FIELD_CONTROL_HEIGHT ) );
             zControl.Size = new Size( m_panelForStatusFields.Width, zControl.Height );
 
             m_listStatusFieldControls.Add( zControl );
@@ -596,7 +596,7 @@ namespace StatusBoard
                 foreach( StatusFieldControl zControlStatus in m_listStatusFieldControls )
                 {
                     zControlStatus.Location = new Point( 0, nLocationY );
-                    nLocationY += 28;
+                    nLocationY += StatusFieldControl.STATUS_FIELD_CONTROL_HEIGHT;
                 }
             }
 
@@ -661,8 +661,8 @@ namespace StatusBoard
                 }
 
                 // update positions
-                zControlA.Location = new Point( zControlA.Location.X, zControlA.Location.Y + 28 );
-                zControlB.Location = new Point( zControlSelected.Location.X, zControlSelected.Location.Y - 28 );
+                zControlA.Location = new Point( zControlA.Location.X, zControlA.Location.Y + StatusFieldControl.STATUS_FIELD_CONTROL_HEIGHT );
+                zControlB.Location = new Point( zControlSelected.Location.X, zControlSelected.Location.Y - StatusFieldControl.STATUS_FIELD_CONTROL_HEIGHT );
 
                 if( bMakeServerRequest )
                 {
