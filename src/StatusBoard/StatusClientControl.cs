@@ -1435,8 +1435,8 @@ namespace StatusBoard
         private delegate void StatusFieldSetParameterDelegate( StatusFieldSet zFieldSet );
         private delegate void boolParameterDelegate( bool bFlag );
         private delegate void boolboolParameterDelegate( bool bFlag, bool bOtherFlag );
-        private delegate void intArrayParameterDelegate( int[] array );
-        private delegate bool intboolboolParameterDelegate( int x, bool bFlag, bool bOtherFlag );
+        private delegate void intArrayParameterDelegate( int[] arrayIds );
+        private delegate bool intboolboolParameterDelegate( int nId, bool bFlag, bool bOtherFlag );
         private delegate void stringParameterDelegate( string sInput );
     }
 }
