@@ -381,7 +381,7 @@ namespace StatusBoard
       // create client as well
       if(bStartClient)
       {
-        ClientInfo zInfo = new ClientInfo("127.0.0.1", zServerInfo.Port);
+        ClientInfo zInfo = new ClientInfo(StatusSocket.STR_LOCALHOST, zServerInfo.Port);
         ClientInfoSet.Instance.AddClientInfo(zInfo);
         CreateClientTabPage(zInfo);
       }
@@ -454,7 +454,7 @@ namespace StatusBoard
     {
       Support.UI.QueryPanelDialog zPopup = new Support.UI.QueryPanelDialog("New Connection", 450, 150, false);
       zPopup.SetIcon(Resources.Status_Normal);
-      zPopup.AddTextBox("IP Address or Domain Name", "127.0.0.1", false, "IP");
+      zPopup.AddTextBox("IP Address or Domain Name", StatusSocket.STR_LOCALHOST, false, "IP");
       zPopup.AddNumericBox("Port", 1067, 1, 65535, "PORT");
 
       DialogResult eResult = zPopup.ShowDialog(this);
