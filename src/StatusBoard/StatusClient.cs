@@ -115,7 +115,7 @@ namespace StatusBoard
 						try
 						{
 							sName = s_zEncoder.GetString(arrayNameBuffer, 3, arrayNameBuffer.Length - 3);
-							return(HandleInitialConnectPassword(arrayNameBuffer[0] == (byte)0x1 ? true : false, arrayNameBuffer[1] == (byte)0x1 ? true : false, arrayNameBuffer[2] == (byte)0x1 ? true : false, sName));
+							return(HandleInitialConnectPassword(arrayNameBuffer[0] == 0x1, arrayNameBuffer[1] == 0x1, arrayNameBuffer[2] == 0x1, sName));
 						}
 						catch (Exception)
 						{

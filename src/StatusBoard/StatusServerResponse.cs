@@ -215,7 +215,7 @@ namespace StatusBoard
 
 					TransmitHeaderDataEncrypted(StatusSocket.CMD_PASSWD, arrayBuffer, 0, arrayBuffer.Length);
 
-					return(arrayBuffer[0] == 1 ? true : false);
+					return(arrayBuffer[0] == 1);
 				}
 			} //end if exchange keys
 
