@@ -56,8 +56,8 @@ namespace StatusBoard
 		private byte[] XFER_ACK = {0x13}; //acknowlegde byte for large packet transfer
 		private const byte XFER_ACK_BYTE = 0x13;
 
-		private System.Security.Cryptography.RSACryptoServiceProvider READER_RSA;
-		private System.Security.Cryptography.RSACryptoServiceProvider WRITER_RSA;
+		private System.Security.Cryptography.RSACryptoServiceProvider m_zReaderRSA;
+		private System.Security.Cryptography.RSACryptoServiceProvider m_zWriterRSA;
 
 		private System.Security.Cryptography.RijndaelManaged m_zRijndael;
 		private System.Security.Cryptography.ICryptoTransform m_zEncryptor;
@@ -141,7 +141,7 @@ namespace StatusBoard
 			{
 				case EncryptionType.RSA:
 				{
-					arrayData = READER_RSA.Decrypt(arrayData, false);
+					arrayData = m_zReaderRSA.Decrypt(arrayData, false);
 					break;
 				} //end EncryptionType.RSA
 
@@ -296,7 +296,7 @@ namespace StatusBoard
 				{
 					arrayToEncrypt = new byte[nLength];
 					System.Array.Copy(arrayData, nOffset, arrayToEncrypt, 0, nLength);
-					arrayEncryptedData = WRITER_RSA.Encrypt(arrayToEncrypt, false);
+					arrayEncryptedData = m_zWriterRSA.Encrypt(arrayToEncrypt, false);
 					break;
 				}
 
@@ -477,12 +477,12 @@ namespace StatusBoard
 			ser_rsa_key = ReadData(headerdata);
 			if(null == ser_rsa_key)
 				return(false);
-			WRITER_RSA = new System.Security.Cryptography.RSACryptoServiceProvider();
+			m_zWriterRSA = new System.Security.Cryptography.RSACryptoServiceProvider();
 			System.Security.Cryptography.RSAParameters param = new System.Security.Cryptography.RSAParameters();
 			System.Xml.Serialization.XmlSerializer writer = new System.Xml.Serialization.XmlSerializer(param.GetType());
 			System.IO.MemoryStream stream = new System.IO.MemoryStream(ser_rsa_key);
 			param = (System.Security.Cryptography.RSAParameters)writer.Deserialize(stream);
-			WRITER_RSA.ImportParameters(param);
+			m_zWriterRSA.ImportParameters(param);
 			
 			return(true);
 			
@@ -490,8 +490,8 @@ namespace StatusBoard
 		//STEP2
 		public void GenerateAndSendRSA_Public_ReadKey()
 		{
-			READER_RSA = new System.Security.Cryptography.RSACryptoServiceProvider(2048);
-		    System.Security.Cryptography.RSAParameters param = READER_RSA.ExportParameters(false);
+			m_zReaderRSA = new System.Security.Cryptography.RSACryptoServiceProvider(2048);
+		    System.Security.Cryptography.RSAParameters param = m_zReaderRSA.ExportParameters(false);
 			System.IO.MemoryStream stream = new System.IO.MemoryStream();
 			System.Xml.Serialization.XmlSerializer writer = new System.Xml.Serialization.XmlSerializer(param.GetType());
 			writer.Serialize(stream, param);
